@@ -66,7 +66,7 @@ public static class Program
 		Console.WriteLine("Ok: " + (garage.WinDialog.activeSelf ? Label(garage.WinDialog, "Text") + " " : "") + "Bank " + garage.Bank.text);
 	}
 
-	static string Label(GameObject g, string child) { return g.transform.Find(child).GetComponent<UnityEngine.UI.Text>().text; }
+	static string Label(GameObject g, string child) { return g.transform.Find(child).GetComponent<UnityEngine.UI.Text>().text.Replace("\n", ""); }
 
 	static string Lights(RaceHud hud)
 	{

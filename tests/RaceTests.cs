@@ -60,6 +60,9 @@ public class RaceTests : FreshStart
 		Input.SetKey(KeyCode.W, false);
 		Engine.Frame();
 		Assert.True(car.BOV.GetComponent<AudioSource>().isPlaying);
+		car.finish = true;
+		Engine.Frame();
+		Assert.True(car.Brake);
 	}
 
 	[Fact]
@@ -144,7 +147,6 @@ public class RaceTests : FreshStart
 		Engine.Frame();
 		Assert.False(car.Gas);
 		Assert.True(car.EBrake);
-		Assert.True(car.Brake);
 	}
 
 	[Fact]
