@@ -21,9 +21,8 @@ public static class Program
 		Shop("NextCar");
 		garage.BuyCar();
 		Shop("BuyCar with too little money");
-		garage.PrevCar();
-		Shop("PrevCar");
 		garage.Back();
+		Shop("Back");
 
 		garage.GoCareer();
 		Engine.Run(0.1f);

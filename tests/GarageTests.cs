@@ -112,6 +112,9 @@ public class GarageTests : FreshStart
 		Assert.True(garage.CarShop);
 		Assert.Equal(0, PlayerPrefs.GetInt("Car"));
 		Assert.Equal(0, PlayerPrefs.GetInt("Coupe"));
+		garage.PrevCar();
+		Assert.Equal("Escort", GameObject.FindGameObjectWithTag("Player").name);
+		garage.NextCar();
 
 		PlayerPrefs.SetInt("Money", 9000);
 		garage.BuyCar();
