@@ -151,6 +151,9 @@ public class GarageTests : FreshStart
 		Engine.Frame();
 		Assert.True(garage.RacesMenu.activeSelf);
 		Assert.False(garage.CarShopMenu.activeSelf);
+		garage.Back();
+		Engine.Frame();
+		Assert.False(garage.RacesMenu.activeSelf);
 		garage.StartRace(garage.Races[1]);
 		Assert.Equal(5000, PlayerPrefs.GetInt("Prize"));
 		Assert.Equal(2, PlayerPrefs.GetInt("Laps"));
