@@ -123,8 +123,14 @@ namespace UnityEngine
 		// A static collider (no body, not a trigger) within a metre under the point.
 		internal static Collider Ground(Vector3 p)
 		{
-			return All().OfType<Collider>().FirstOrDefault(c => !c.isTrigger && !(c is WheelCollider) && c.attachedRigidbody == null
-				&& Math.Abs(c.Closest(p).x - p.x) < 0.001f && Math.Abs(c.Closest(p).z - p.z) < 0.001f && p.y - c.Closest(p).y <= 1);
+			foreach (var c in All().OfType<Collider>())
+				if (!c.isTrigger && !(c is WheelCollider) && c.attachedRigidbody == null)
+				{
+					var q = c.Closest(p);
+					if (Math.Abs(q.x - p.x) < 0.001f && Math.Abs(q.z - p.z) < 0.001f && p.y - q.y <= 1)
+						return c;
+				}
+			return null;
 		}
 
 		internal static void Step()
