@@ -262,17 +262,23 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (var o in Objects)
-				o.gone = true;
-			Objects.Clear();
+			Unload();
 			scenes.Clear();
-			routines.Clear();
 			frames = 0;
 			level = pending = -1;
 			NetworkUp = Quitted = false;
 			OpenedURL = null;
 			Application.platform = RuntimePlatform.LinuxPlayer;
 			Input.Reset();
+		}
+
+		// The loaded scene's objects go, with their coroutines and contacts.
+		static void Unload()
+		{
+			foreach (var o in Objects)
+				o.gone = true;
+			Objects.Clear();
+			routines.Clear();
 			Physics.touching.Clear();
 		}
 
@@ -336,11 +342,7 @@ namespace UnityEngine
 		{
 			if (pending < 0)
 				return;
-			foreach (var o in Objects)
-				o.gone = true;
-			Objects.Clear();
-			routines.Clear();
-			Physics.touching.Clear();
+			Unload();
 			level = pending;
 			pending = -1;
 			scenes[level].Value();
