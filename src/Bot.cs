@@ -81,6 +81,9 @@ public class Bot : MonoBehaviour
 
 	public void FixedUpdate()
 	{
+		// Start sets the wheels, the path and the pilot only after its first wait.
+		if (Pilot == null)
+			return;
 		// Upshift at the gear's limit, downshift below half of it (integer division). Gears must
 		// be non-empty.
 		if (Speed >= Gears[Gear] && Gear < Gears.Length - 1)

@@ -413,7 +413,21 @@ public class Car : MonoBehaviour
 							RR.brakeTorque = 0;
 						}
 						else
+						{
 							EngineTorque = 0;
+							// As on touch, the rear brakes are freed here, and the handbrake
+							// locks them only while the throttle is released.
+							if(EBrake)
+							{
+								RL.brakeTorque = 60000;
+								RR.brakeTorque = 60000;
+							}
+							else
+							{
+								RL.brakeTorque = 0;
+								RR.brakeTorque = 0;
+							}
+						}
 					else
 						if(Input.GetAxis("Vertical") > 0)
 							InReverse = false;
@@ -502,7 +516,8 @@ public class Car : MonoBehaviour
 				else
 					if(Brake)
 					{
-						if(GetComponent<Rigidbody>().velocity.magnitude < 0.2f)
+						// The Brake forced after the finish only stops the car: it never engages reverse.
+						if(GetComponent<Rigidbody>().velocity.magnitude < 0.2f && !finish)
 							InReverse = true;
 						if(!InReverse)
 						{

@@ -17,7 +17,11 @@ public class Path : MonoBehaviour
 		// The alpha is forced to half on every step.
 		pathColor.a = 0.5f;
 		GetComponent<MeshRenderer>().material.color = pathColor;
-	for (i=0;i<Checks.Length;i++)
+		// The car is looked up again while it is missing: it may spawn after this Start, or be
+		// replaced through the HUD. With no car in the scene the colour stays as it is.
+		if (Car == null)
+			Car = GameObject.FindGameObjectWithTag("Player");
+	for (i=0;Car != null && i<Checks.Length;i++)
 		{
 		// Only checkpoints within 70 units count. Later ones in the array override earlier ones.
 		if (Vector3.Distance(Car.transform.position, Checks[i].transform.position) <= 70)

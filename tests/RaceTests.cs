@@ -76,6 +76,10 @@ public class RaceTests : FreshStart
 		Engine.Frame();
 		Assert.False(car.InReverse);
 		Assert.Equal(3000f, car.FL.brakeTorque);
+		Keys(0);
+		Engine.Frame();
+		Assert.Equal(0f, car.RL.brakeTorque);
+		Keys(-1);
 		Assert.True(Engine.RunUntil(() => car.InReverse, 5));
 		Assert.True(car.CurrentGear < gear);
 		Engine.Run(1);
@@ -113,9 +117,11 @@ public class RaceTests : FreshStart
 		Input.SetKey(KeyCode.Space, true);
 		Engine.Run(0.04f);
 		Assert.Same(car.EBrakeUp, car.EBrakeUI.sprite);
+		Assert.Equal(60000f, car.RL.brakeTorque);
 		Input.SetKey(KeyCode.Space, false);
 		Engine.Run(0.04f);
 		Assert.Same(car.EBrakeDown, car.EBrakeUI.sprite);
+		Assert.Equal(0f, car.RL.brakeTorque);
 	}
 
 	[Fact]
@@ -147,6 +153,9 @@ public class RaceTests : FreshStart
 		Engine.Frame();
 		Assert.False(car.Gas);
 		Assert.True(car.EBrake);
+		Engine.Run(1);
+		Assert.False(car.InReverse);
+		Assert.True(car.EngineTorque >= 0);
 	}
 
 	[Fact]
@@ -328,6 +337,7 @@ public class RaceTests : FreshStart
 		hud.SpawnCar(1);
 		Engine.Run(0.1f);
 		Assert.Equal("Coupe(Clone)", hud.Car.name);
+		Assert.Same(hud.Car, Find<Path>("RacingLine").Car);
 		float pitch = hud.Car.GetComponent<AudioSource>().pitch;
 		Engine.Frame();
 		Assert.Equal(pitch * 334, hud.RPM.sizeDelta.x, 3);
