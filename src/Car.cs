@@ -82,8 +82,7 @@ public class Car : MonoBehaviour
 	/// </summary>
 	public virtual void NewLap(int posi)
 	{
-		bool b = true;
-		if(checks[checks.Length - 1] == b)
+		if(checks[checks.Length - 1])
 		{
 			if(lap == laps)
 			{
@@ -105,26 +104,26 @@ public class Car : MonoBehaviour
 	/// All three input setters are ignored after the finish, so the forced Brake from Update cannot
 	/// be overridden.
 	/// </summary>
-	public virtual void SetGas(bool  _bool)
+	public virtual void SetGas(bool  pressed)
 	{
 		if(!finish)
-			Gas = _bool;
+			Gas = pressed;
 	}
-	public virtual void SetBrake(bool  _bool)
+	public virtual void SetBrake(bool  pressed)
 	{
 		if(!finish)
 		{
 			// Releasing the brake always leaves reverse. Holding it again at near standstill
 			// re-enters reverse in FixedUpdate.
-			Brake = _bool;
-			if(!_bool)
+			Brake = pressed;
+			if(!pressed)
 				InReverse = false;
 		}
 	}
-	public virtual void SetEBrake(bool _bool)
+	public virtual void SetEBrake(bool pressed)
 	{
 		if(!finish)
-			EBrake = _bool;
+			EBrake = pressed;
 	}
 
 
@@ -189,8 +188,7 @@ public class Car : MonoBehaviour
 		RRWheel = transform.Find("RR/Wheel");
 
 		// Lowers the centre of mass to -0.35 on Y and keeps X and Z.
-		float i = -0.35f;
-		GetComponent<Rigidbody>().centerOfMass = new Vector3(GetComponent<Rigidbody>().centerOfMass.x, i, GetComponent<Rigidbody>().centerOfMass.z); 
+		GetComponent<Rigidbody>().centerOfMass = new Vector3(GetComponent<Rigidbody>().centerOfMass.x, -0.35f, GetComponent<Rigidbody>().centerOfMass.z); 
 		yield return new WaitForSeconds(3);
 		Clutch = false;
 	}
@@ -258,8 +256,8 @@ public class Car : MonoBehaviour
 
 			// Eases the steering wheel model 23% per step toward 180 - Angle*3.5. For example,
 			// Angle 10 gives a target of 145 degrees.
-			float StearAngle = Mathf.Lerp(SteerWheel.transform.localEulerAngles.z, 180 - Angle * 3.5f, 0.23f);
-			SteerWheel.transform.localEulerAngles = new Vector3(SteerWheel.transform.localEulerAngles.x, SteerWheel.transform.localEulerAngles.y, StearAngle);
+			float SteerAngle = Mathf.Lerp(SteerWheel.transform.localEulerAngles.z, 180 - Angle * 3.5f, 0.23f);
+			SteerWheel.transform.localEulerAngles = new Vector3(SteerWheel.transform.localEulerAngles.x, SteerWheel.transform.localEulerAngles.y, SteerAngle);
 
 
 			// Boost volume rises with the pitch ratio above BoostStart/10000 and with throttle.
@@ -562,37 +560,37 @@ public class Car : MonoBehaviour
 			// gives 1. A wheel off the ground fades its skid sound.
 			if(FL.GetGroundHit(out FLhit))
 			{
-				float A = 2 / (1 + (Mathf.Abs(FLhit.forwardSlip * 5 / (1 + Mathf.Abs(localVel.x)))));
-				WheelFrictionCurve FLForwardFriction = FL.sidewaysFriction;
-				FLForwardFriction.stiffness = A;
-				FL.sidewaysFriction = FLForwardFriction;
+				float FLStiffness = 2 / (1 + (Mathf.Abs(FLhit.forwardSlip * 5 / (1 + Mathf.Abs(localVel.x)))));
+				WheelFrictionCurve FLSidewaysFriction = FL.sidewaysFriction;
+				FLSidewaysFriction.stiffness = FLStiffness;
+				FL.sidewaysFriction = FLSidewaysFriction;
 			}
 			else
 				FL.GetComponent<AudioSource>().volume = Mathf.Lerp(FL.GetComponent<AudioSource>().volume, 0, 0.2f);
 			if(FR.GetGroundHit(out FRhit))
 			{
-				float B = 2 / (1 + (Mathf.Abs(FRhit.forwardSlip * 5 / (1 + Mathf.Abs(localVel.x)))));
-				WheelFrictionCurve FRForwardFriction = FR.sidewaysFriction;
-				FRForwardFriction.stiffness = B;
-				FR.sidewaysFriction = FRForwardFriction; 
+				float FRStiffness = 2 / (1 + (Mathf.Abs(FRhit.forwardSlip * 5 / (1 + Mathf.Abs(localVel.x)))));
+				WheelFrictionCurve FRSidewaysFriction = FR.sidewaysFriction;
+				FRSidewaysFriction.stiffness = FRStiffness;
+				FR.sidewaysFriction = FRSidewaysFriction; 
 			}
 			else
 				FR.GetComponent<AudioSource>().volume = Mathf.Lerp(FR.GetComponent<AudioSource>().volume, 0, 0.2f);
 			if(RL.GetGroundHit(out RLhit))
 			{
-				float C = 2 / (1 + (Mathf.Abs(RLhit.forwardSlip * 5 / (1 + Mathf.Abs(localVel.x)))));
-				WheelFrictionCurve RLForwardFriction = RL.sidewaysFriction;
-				RLForwardFriction.stiffness = C;
-				RL.sidewaysFriction = RLForwardFriction;
+				float RLStiffness = 2 / (1 + (Mathf.Abs(RLhit.forwardSlip * 5 / (1 + Mathf.Abs(localVel.x)))));
+				WheelFrictionCurve RLSidewaysFriction = RL.sidewaysFriction;
+				RLSidewaysFriction.stiffness = RLStiffness;
+				RL.sidewaysFriction = RLSidewaysFriction;
 			}
 			else
 				RL.GetComponent<AudioSource>().volume = Mathf.Lerp(RL.GetComponent<AudioSource>().volume, 0, 0.2f);
 			if(RR.GetGroundHit(out RRhit))
 			{
-				float D = 2 / (1 + (Mathf.Abs(RRhit.forwardSlip * 5 / (1 + Mathf.Abs(localVel.x)))));
-				WheelFrictionCurve RRForwardFriction = RR.sidewaysFriction;
-				RRForwardFriction.stiffness = D;
-				RR.sidewaysFriction = RRForwardFriction;
+				float RRStiffness = 2 / (1 + (Mathf.Abs(RRhit.forwardSlip * 5 / (1 + Mathf.Abs(localVel.x)))));
+				WheelFrictionCurve RRSidewaysFriction = RR.sidewaysFriction;
+				RRSidewaysFriction.stiffness = RRStiffness;
+				RR.sidewaysFriction = RRSidewaysFriction;
 			}
 			else
 				RR.GetComponent<AudioSource>().volume = Mathf.Lerp(RR.GetComponent<AudioSource>().volume, 0, 0.2f);
@@ -691,22 +689,20 @@ public class Car : MonoBehaviour
 	/// </summary>
 	public virtual void ApplyLocalPositionToVisuals(WheelCollider collider)
 	{
-		Transform visualWheel = collider.transform.parent.transform.Find("Wheel");
+		Transform visualWheel = collider.transform.parent.Find("Wheel");
 
 		Vector3 position;
 		Quaternion rotation;
 		collider.GetWorldPose(out position, out rotation);
 
-		visualWheel.transform.position = position;
-		visualWheel.transform.rotation = rotation;
+		visualWheel.position = position;
+		visualWheel.rotation = rotation;
 	}
 
 	public virtual void OnCollisionEnter (Collision collision) 
 	{
 		// Uses only the first contact, so a collision must report at least one contact point.
 		ContactPoint contact = collision.contacts[0];
-		Quaternion rot = Quaternion.FromToRotation(Vector3.up, contact.normal);
-		Vector3 point = contact.point;
 		if(Damage)
 			for(int i = 0; i < Meshes.Length; i++)
 			{
