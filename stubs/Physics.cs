@@ -101,11 +101,7 @@ namespace UnityEngine
 		}
 	}
 
-	public struct ContactPoint
-	{
-		public Vector3 point;
-		public Vector3 normal;
-	}
+	public struct ContactPoint { }
 
 	public class Collision
 	{
@@ -162,9 +158,8 @@ namespace UnityEngine
 						Tell(b, "OnTriggerEnter", a);
 					else
 					{
-						var normal = (s.Centre - point).normalized;
-						Tell(a, "OnCollisionEnter", new Collision { contacts = new[] { new ContactPoint { point = point, normal = s == a ? normal : -normal } } });
-						Tell(b, "OnCollisionEnter", new Collision { contacts = new[] { new ContactPoint { point = point, normal = s == b ? normal : -normal } } });
+						Tell(a, "OnCollisionEnter", new Collision { contacts = new ContactPoint[1] });
+						Tell(b, "OnCollisionEnter", new Collision { contacts = new ContactPoint[1] });
 					}
 				}
 			touching = now;

@@ -58,17 +58,6 @@ namespace UnityEngine
 			return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(h));
 		}
 		public static Quaternion Euler(float x, float y, float z) { return Axis(Vector3.up, y) * Axis(Vector3.right, x) * Axis(Vector3.forward, z); }
-		public static Quaternion FromToRotation(Vector3 from, Vector3 to)
-		{
-			from = from.normalized;
-			to = to.normalized;
-			float d = Vector3.Dot(from, to);
-			if (d < -0.9999f)
-				return Axis(Vector3.Cross(from, Math.Abs(from.x) < 0.9f ? Vector3.right : Vector3.up).normalized, 180);
-			var c = Vector3.Cross(from, to);
-			float m = (float)Math.Sqrt(c.x * c.x + c.y * c.y + c.z * c.z + (1 + d) * (1 + d));
-			return new Quaternion(c.x / m, c.y / m, c.z / m, (1 + d) / m);
-		}
 		// The rotation whose forward is the given direction, with no roll.
 		public static Quaternion LookRotation(Vector3 forward)
 		{
